@@ -306,8 +306,10 @@ namespace KNmPreMsBD
             // arguments.
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a new channel and replaces the old one without closing it. This
-            // field is also where InicializaServer points every reconnect.
+            // Each call builds a new channel and aborts the old one, so that its session and
+            // connection do not stay open; Close could wait on a connection that is already lost.
+            // This field is also where InicializaServer points every reconnect.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKNmPreMsWCF>(valueA, valueB).Channel;
         }
 
