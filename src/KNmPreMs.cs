@@ -56,9 +56,10 @@ namespace KNmPreMsBD
             Set_Appserver(g_valueA, g_valueB);
             // Reconnect and log in again with the values saved by the last Set_Appserver and
             // ProgramLogin calls. Both must have succeeded once before, or this retries with null
-            // values. A return of 1 from ProgramLogin is treated as failure, and its error text
-            // becomes the COM error.
-            if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror)==1) throw new COMException(g_Txterror);
+            // values. A return of 1 from ProgramLogin, or an error text (a communication failure or
+            // timeout returns 0 with one), is treated as failure, and its error text becomes the
+            // COM error.
+            if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror)==1 || !string.IsNullOrEmpty(g_Txterror)) throw new COMException(g_Txterror);
         }
 
         #region APPSERVER
