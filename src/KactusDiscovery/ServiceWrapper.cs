@@ -11,12 +11,12 @@ namespace KactusDiscovery
         private T channel;
 
         /// <summary>
-        /// valueA is the app server's host name and valueB its TCP port, as given to Set_Appserver.
+        /// The host and port are the two values given to Set_Appserver.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmPreMsWCF");
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmPreMsWCF");
             channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
 
