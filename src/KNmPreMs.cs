@@ -469,8 +469,7 @@ namespace KNmPreMsBD
             try
             {
                 object[] arrDataIn = (object[])pDataIN;
-                int resultado = com.GenerarRMT(arrDataIn);
-                return resultado;
+                return com.GenerarRMT(arrDataIn);
             }
             catch (FaultException ex)
             {
